@@ -37,6 +37,7 @@ internal unsafe partial class Module
     private const int EntryPositionOffset = 125;
     private const int EntryCycleOffset = 129;
 
+    [DllImport("libc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void* memmove(void* p0, void* p1, uint p2);
 
@@ -46,78 +47,103 @@ internal unsafe partial class Module
     [SpecialName, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern _Lockit* LockitConstruct(_Lockit* p0, int p1);
 
+    [DllImport("librsmstubs.so")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern int SwapBuffers(HDC__* p0);
 
+    [DllImport("librsmstubs.so")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern int wglMakeCurrent(HDC__* p0, HGLRC__* p1);
 
+    [DllImport("libc", EntryPoint = "gettext")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern sbyte* libintl_gettext(sbyte* p0);
 
+    [DllImport("libc", EntryPoint = "textdomain")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern sbyte* libintl_textdomain(sbyte* p0);
 
+    [DllImport("libc", EntryPoint = "bindtextdomain")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern sbyte* libintl_bindtextdomain(sbyte* p0, sbyte* p1);
 
+    [DllImport("libc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void free(void* p0);
 
+    [DllImport("libc", EntryPoint = "free")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void delete(void* p0);
 
+    [DllImport("librsmstubs.so")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern HGLRC__* wglCreateContext(HDC__* p0);
 
+    [DllImport("librsmstubs.so")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern int SetPixelFormat(HDC__* p0, int p1, tagPIXELFORMATDESCRIPTOR* p2);
 
+    [DllImport("librsmstubs.so")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern int ChoosePixelFormat(HDC__* p0, tagPIXELFORMATDESCRIPTOR* p1);
 
+    [DllImport("librsmstubs.so")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern HDC__* GetDC(HWND__* p0);
 
+    [DllImport("librsmstubs.so")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern int wglDeleteContext(HGLRC__* p0);
 
+    [DllImport("libc", EntryPoint = "malloc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void* @new(uint p0);
 
+    [DllImport("librsmstubs.so")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern uint GetFullPathNameA(sbyte* p0, uint p1, sbyte* p2, sbyte** p3);
 
+    [DllImport("libc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void* malloc(uint p0);
 
+    [DllImport("libc", EntryPoint = "malloc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void* NewArray(uint p0);
 
+    [DllImport("libc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern uint strlen(sbyte* p0);
 
+    [DllImport("libc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void* realloc(void* p0, uint p1);
 
+    [DllImport("libc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern int strcmp(sbyte* p0, sbyte* p1);
 
+    [DllImport("libc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern sbyte* strncpy(sbyte* p0, sbyte* p1, uint p2);
 
+    [DllImport("libc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern sbyte* strcat(sbyte* p0, sbyte* p1);
 
+    [DllImport("libc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern sbyte* getenv(sbyte* p0);
 
+    [DllImport("libc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern sbyte* setlocale(int p0, sbyte* p1);
 
+    [DllImport("libc", EntryPoint = "chdir")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern int _chdir(sbyte* p0);
 
+    [DllImport("libc", EntryPoint = "getcwd")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern sbyte* _getcwd(sbyte* p0, int p1);
 
@@ -145,99 +171,130 @@ internal unsafe partial class Module
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void StringRangeError(_String_base* p0);
 
+    [DllImport("libc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern sbyte* strchr(sbyte* p0, int p1);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern sbyte* strrev(sbyte* p0);
 
+    [DllImport("libc", EntryPoint = "strncasecmp")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern int strnicmp(sbyte* p0, sbyte* p1, uint p2);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glEnable(uint p0);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glEnd();
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glVertex3f(float p0, float p1, float p2);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glColor3ub(byte p0, byte p1, byte p2);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glBegin(uint p0);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glDisable(uint p0);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glFlush();
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glPolygonMode(uint p0, uint p1);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glBlendFunc(uint p0, uint p1);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glClear(uint p0);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glClearColor(float p0, float p1, float p2, float p3);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glOrtho(double p0, double p1, double p2, double p3, double p4, double p5);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glLoadIdentity();
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glMatrixMode(uint p0);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glViewport(int p0, int p1, int p2, int p3);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void gluLookAt(double p0, double p1, double p2, double p3, double p4, double p5, double p6, double p7, double p8);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glDepthMask(byte p0);
 
+    [DllImport("libc", EntryPoint = "free")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void DeleteArray(void* p0);
 
+    [DllImport("libc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern int fclose(_iobuf* p0);
 
+    [DllImport("libc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern int fseek(_iobuf* p0, int p1, int p2);
 
+    [DllImport("libc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern int strncmp(sbyte* p0, sbyte* p1, uint p2);
 
+    [DllImport("libc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern uint fread(void* p0, uint p1, uint p2, _iobuf* p3);
 
+    [DllImport("libc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern _iobuf* fopen(sbyte* p0, sbyte* p1);
 
+    [DllImport("libc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern sbyte* strrchr(sbyte* p0, int p1);
 
+    [DllImport("librsmstubs.so", EntryPoint = "compress32")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern int compress(byte* p0, uint* p1, byte* p2, uint p3);
 
+    [DllImport("libc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern uint fwrite(void* p0, uint p1, uint p2, _iobuf* p3);
 
+    [DllImport("libc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern int ftell(_iobuf* p0);
 
+    [DllImport("libc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void exit(int p0);
 
+    [DllImport("librsmstubs.so", EntryPoint = "uncompress32")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern int uncompress(byte* p0, uint* p1, byte* p2, uint p3);
 
@@ -250,39 +307,51 @@ internal unsafe partial class Module
     [SpecialName, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern exception* ExceptionConstruct(exception* p0);
 
+    [DllImport("libc", EntryPoint = "strcasecmp")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern int stricmp(sbyte* p0, sbyte* p1);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glDeleteTextures(int p0, uint* p1);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glColor3f(float p0, float p1, float p2);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glLineWidth(float p0);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glTexCoord2f(float p0, float p1);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glColor4f(float p0, float p1, float p2, float p3);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glBindTexture(uint p0, uint p1);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glTexEnvf(uint p0, uint p1, float p2);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glTexParameterf(uint p0, uint p1, float p2);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glTexImage2D(uint p0, int p1, int p2, int p3, int p4, int p5, uint p6, uint p7, void* p8);
 
+    [DllImport("libGL.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glGenTextures(int p0, uint* p1);
 
+    [DllImport("libc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern int memcmp(void* p0, void* p1, uint p2);
 
@@ -346,7 +415,7 @@ internal unsafe partial class Module
 
     public static int WinMain(HINSTANCE__* hInstance, HINSTANCE__* hPrevInstance, sbyte* lpCmdLine, int nCmdShow)
     {
-        Thread.CurrentThread.ApartmentState = ApartmentState.STA;
+        if (Thread.CurrentThread.GetApartmentState() != ApartmentState.STA) Thread.CurrentThread.ApartmentState = ApartmentState.STA;
         Application.Run(new rsmview.FrmMain());
         return 0;
     }

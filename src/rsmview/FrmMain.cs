@@ -167,7 +167,7 @@ namespace rsmview
 		{
 			Module.wglMakeCurrent(hdc, hglrc);
 			if(rsmview != null)
-				Module.jj(rsmview);
+				Module.RenderScene(rsmview);
 			Module.SwapBuffers(hdc);
 			Module.wglMakeCurrent(hdc, null);
 		}
@@ -182,9 +182,9 @@ namespace rsmview
 				rsmview->cx = pictureBox1.Width;
 				rsmview->cy = pictureBox1.Height;
 				Module.wglMakeCurrent(hdc, hglrc);
-				Module.jl(rsmview);
-				Module.jm(rsmview, false);
-				Module.jj(rsmview);
+				Module.InitView(rsmview);
+				Module.ResetCamera(rsmview, false);
+				Module.RenderScene(rsmview);
 				Module.SwapBuffers(hdc);
 				Module.wglMakeCurrent(hdc, null);
 			}
@@ -445,19 +445,19 @@ namespace rsmview
 				rsmview->newy = e.Y;
 				switch(rsmview->button){
 					case BTN_SCALE:
-						Module.jo(rsmview);
+						Module.RotateView(rsmview);
 						Draw();
 						break;
 					case BTN_PAN:
-						Module.jq(rsmview);
+						Module.PanView(rsmview);
 						Draw();
 						break;
 					case BTN_ZOOM:
-						Module.jp(rsmview);
+						Module.ZoomView(rsmview);
 						Draw();
 						break;
 					case BTN_COPYDRAW:
-						Module.jr(rsmview);
+						Module.RollView(rsmview);
 						Draw();
 						break;
 					default:
@@ -483,7 +483,7 @@ namespace rsmview
 				rsmview->olddwx = rsmview->oldx;
 				rsmview->oldy = e.Y;
 				rsmview->olddwy = rsmview->oldy;
-				Module.jt(rsmview);
+				Module.PickOperationCenter(rsmview);
 				switch(e.Button){
 					case MouseButtons.Left:
 						b = MK_LBUTTON;
@@ -505,7 +505,7 @@ namespace rsmview
 						rsmview->button = BTN_ZOOM;	
 					else
 						rsmview->button = BTN_SCALE;		
-					Module.js(rsmview);
+					Module.PickRotateCenter(rsmview);
 				}
 				else if(Module.mouseAssign->shift == b){		// シフトボタン
 					rsmview->button = BTN_PAN;		
@@ -544,7 +544,7 @@ namespace rsmview
 						break;
 					// Z does the same view reset as the menu item.
 					case Keys.Z:
-						Module.jm(rsmview, true);
+						Module.ResetCamera(rsmview, true);
 						Draw();
 						break;
 				}
@@ -577,7 +577,9 @@ namespace rsmview
 
 		private void menuViewReset_Click(object sender, System.EventArgs e)
 		{
-			Module.jm(rsmview, true);
+			if(rsmview == null)
+				return;
+			Module.ResetCamera(rsmview, true);
 			Draw();
 		}
 
@@ -591,10 +593,304 @@ namespace rsmview
 					rsmview->bgcol[1] = (float)colorDialog1.Color.G * 1/255;
 					rsmview->bgcol[2] = (float)colorDialog1.Color.B * 1/255;
 					Module.wglMakeCurrent(hdc, hglrc);
-					Module.jl(rsmview);
-					Module.jj(rsmview);
+					Module.InitView(rsmview);
+					Module.RenderScene(rsmview);
 					Module.SwapBuffers(hdc);
 					Module.wglMakeCurrent(hdc, null);
+				}
+			}
+		}
+		private void SetupOpenGLWin()
+		{
+			tagPIXELFORMATDESCRIPTOR pfd = new tagPIXELFORMATDESCRIPTOR();
+			int format;
+			pfd.nSize = (ushort)sizeof(tagPIXELFORMATDESCRIPTOR);
+			pfd.nVersion = 1;
+			pfd.dwFlags = 0x25;		// PFD_DRAW_TO_WINDOW | PFD_SUPPORT_OPENGL | PFD_DOUBLEBUFFER
+			pfd.iPixelType = 0;		// PFD_TYPE_RGBA
+			pfd.cColorBits = 24;
+			pfd.cDepthBits = 16;
+			hdc = Module.GetDC((HWND__*)pictureBox1.Handle.ToPointer());
+			format = Module.ChoosePixelFormat(hdc, &pfd);
+			Module.SetPixelFormat(hdc, format, &pfd);
+			hglrc = Module.wglCreateContext(hdc);
+			Module.wglMakeCurrent(hdc, hglrc);
+			if(rsmview != null){
+				rsmview->cx = pictureBox1.Width;
+				rsmview->cy = pictureBox1.Height;
+				Module.InitView(rsmview);
+				Module.ResetCamera(rsmview, false);
+				Module.RenderScene(rsmview);
+			}
+			Module.SwapBuffers(hdc);
+			Module.wglMakeCurrent(hdc, null);
+		}
+
+		private static sbyte* FullPath(sbyte* path)
+		{
+			sbyte* full = (sbyte*)Module.malloc(1024);
+			uint len = Module.GetFullPathNameA(path, 1024, full, null);
+			if(len == 0 || len >= 1024)
+				Module.strncpy(full, path, 1023);
+			full[1023] = 0;
+			return full;
+		}
+
+		/// <summary>
+		/// Reads the archive and binds a view to it; the further command-line arguments are added
+		/// as archives once.
+		/// </summary>
+		internal void OpenPak(sbyte* path)
+		{
+			int i;
+			sbyte* full = FullPath(path);
+			pak1 = Module.LoadPak(full);
+			Module.free(full);
+			rsmview = (CRsmview*)Module.malloc((uint)sizeof(CRsmview));
+			*rsmview = default(CRsmview);
+			rsmview->pak = pak1;
+			for(i = 0;i < 3;i++){
+				rsmview->bgcol[i] = 0.75f;		// 背景色
+				rsmview->lncol[i] = 1.0f;		// 線色
+			}
+			rsmview->surface_chg = 0;
+			rsmview->cx = pictureBox1.Width;
+			rsmview->cy = pictureBox1.Height;
+			for(i = 2;i < Module.argc;i++){
+				full = FullPath(Module.argv[i]);
+				Module.AddPak(pak1, full);
+				Module.free(full);
+			}
+			Module.argc = 1;
+			menuSaveAsX.Enabled = true;
+		}
+
+		private void ClosePak()
+		{
+			if(rsmview != null){
+				Module.wglMakeCurrent(hdc, hglrc);
+				Module.FreeModel(rsmview->model);
+				Module.wglMakeCurrent(hdc, null);
+				Module.free(rsmview);
+			}
+			Module.FreePak(pak1);
+			rsmview = null;
+			pak1 = null;
+		}
+
+		private void FreeTree()
+		{
+			int i;
+			for(i = 0;i < numltree;i++){
+				Module.delete(ltree[i].roottmname);
+				Module.delete(ltree[i].tmname);
+			}
+			Module.free(ltree);
+			ltree = null;
+			numltree = 0;
+		}
+
+		private static sbyte* NewCopy(sbyte* str)
+		{
+			uint len = Module.strlen(str);
+			sbyte* s = (sbyte*)Module.@new(len + 1);
+			Module.strncpy(s, str, len + 1);
+			return s;
+		}
+
+		/// <summary>
+		/// Adds a node below parent: label is shown through the message catalog, name is kept
+		/// for the archive path. Returns its index in ltree.
+		/// </summary>
+		private int AddTreeNode(int parent, sbyte* name, sbyte* label, sbyte sep)
+		{
+			LOCALTREE* lt;
+			int i;
+			label = Module.GetText(label);
+			ltree = (LOCALTREE*)Module.realloc(ltree, (uint)((numltree + 1) * sizeof(LOCALTREE)));
+			lt = ltree + numltree;
+			lt->roottm = parent < 0 ? SetRootTree() : AddTreeItem(ltree[parent].roottm, label);
+			lt->roottmname = NewCopy(label);
+			lt->tmname = NewCopy(name);
+			lt->pno = -1;
+			lt->next = -1;
+			lt->parent = parent;
+			lt->sep = sep;
+			if(parent >= 0){
+				if(ltree[parent].pno == -1)
+					ltree[parent].pno = numltree;
+				else{
+					for(i = ltree[parent].pno;ltree[i].next != -1;i = ltree[i].next)
+						;
+					ltree[i].next = numltree;
+				}
+			}
+			return numltree++;
+		}
+
+		/// <summary>
+		/// The tree of the .rsm models of every archive: "data" at the root, a node for each
+		/// directory below it and a leaf for each model.
+		/// </summary>
+		internal void BuildTree()
+		{
+			CPAK* p;
+			FILELIST* fl;
+			int i, lno, lc, handle, ch;
+			uint len;
+			sbyte* name = stackalloc sbyte[112];
+			sbyte* label = stackalloc sbyte[112];
+			sbyte* s, e;
+			sbyte sep;
+			FreeTree();
+			treeView1.Nodes.Clear();
+			Module.strncpy(name, Module.NewString("data"), 5);
+			AddTreeNode(-1, name, name, (sbyte)'\\');
+			for(p = pak1;p != null;p = p->next){
+				sep = Module.GetSeparator(p);
+				for(i = 0;i < p->filecount;i++){
+					fl = p->filelist + i;
+					len = Module.strlen(fl->name);
+					if((fl->type & 1) == 0 || len < 4 || new string(fl->name + len - 4).ToLowerInvariant() != ".rsm")
+						continue;
+					Module.strncpy(name, fl->name, 112);
+					s = Module.strchr(name, sep);		// "data" の下
+					lno = 0;
+					handle = ltree[0].roottm;
+					while(s != null){
+						s++;
+						e = Module.strchr(s, sep);
+						if(e != null)
+							*e = 0;
+						if(!SetItemMakeBranchIsExist(handle, &ch, lno, &lc, s)){
+							Module.strncpy(label, s, 112);
+							if(e == null)
+								*Module.strrchr(label, '.') = 0;		// 拡張子なし
+							lc = AddTreeNode(lno, s, label, sep);
+							ch = ltree[lc].roottm;
+						}
+						lno = lc;
+						handle = ch;
+						s = e;
+					}
+				}
+			}
+			pakread = true;
+		}
+
+		/// <summary> The archive path of node lno: its ancestors' names joined by the separator. </summary>
+		internal void MakeTreePath(int lno, sbyte* path)
+		{
+			sbyte* sep = stackalloc sbyte[2];
+			if(ltree[lno].parent < 0)
+				*path = 0;
+			else{
+				MakeTreePath(ltree[lno].parent, path);
+				sep[0] = ltree[lno].sep;
+				sep[1] = 0;
+				Module.strcat(path, sep);
+			}
+			Module.strcat(path, ltree[lno].tmname);
+		}
+
+		/// <summary> A leaf's model is read, shown and fitted into the view; other nodes do nothing. </summary>
+		internal void TreeViewSelect(int handle)
+		{
+			int i, lno = -1;
+			sbyte* path = stackalloc sbyte[1024];
+			for(i = 0;i < numltree;i++){
+				if(ltree[i].roottm == handle)
+					lno = i;
+			}
+			if(lno <= 0 || ltree[lno].pno != -1 || rsmview == null)
+				return;
+			MakeTreePath(lno, path);
+			Module.wglMakeCurrent(hdc, hglrc);
+			Module.LoadModel(rsmview, path);
+			rsmview->cx = pictureBox1.Width;
+			rsmview->cy = pictureBox1.Height;
+			Module.InitView(rsmview);
+			Module.ResetCamera(rsmview, true);
+			Module.RenderScene(rsmview);
+			Module.SwapBuffers(hdc);
+			Module.wglMakeCurrent(hdc, null);
+		}
+
+		/// <summary> The locale from LANG and the catalog "rsmview" from TEXTDOMAINDIR or share/locale beside the program. </summary>
+		private void SetTextDomain(sbyte* argv0)
+		{
+			sbyte* domain = Module.NewString("rsmview");
+			sbyte* dir = Module.getenv(Module.NewString("TEXTDOMAINDIR"));
+			sbyte* lang = Module.getenv(Module.NewString("LANG"));
+			sbyte* path = null;
+			sbyte* file;
+			uint len;
+			if(lang != null)
+				Module.setlocale(6, lang);		// LC_ALL
+			if(dir == null){
+				path = (sbyte*)Module.malloc(1024);
+				len = Module.GetFullPathNameA(argv0, 1000, path, &file);
+				if(len != 0 && len < 1000){
+					*file = 0;
+					Module.strcat(path, Module.NewString("share/locale"));
+					dir = path;
+				}
+			}
+			if(dir != null)
+				Module.BindTextDomain(domain, dir);
+			Module.TextDomain(domain);
+			Module.free(path);
+		}
+
+		private void menuOpen_Click(object sender, System.EventArgs e)
+		{
+			sbyte* fn;
+			openFileDialog1.Filter = "GRF (*.grf)|*.grf|GPF (*.gpf)|*.gpf|PAK (*.pak)|*.pak|すべてのファイル (*.*)|*.*";
+			if(openFileDialog1.ShowDialog() == DialogResult.OK){
+				ClosePak();
+				fn = Module.NewString(openFileDialog1.FileName);
+				OpenPak(fn);
+				Module.free(fn);
+				BuildTree();
+				OGLResize();
+				menuAddPak.Enabled = true;
+			}
+		}
+
+		private void menuAddPak_Click(object sender, System.EventArgs e)
+		{
+			sbyte* fn, full;
+			if(pak1 != null && openFileDialog1.ShowDialog() == DialogResult.OK){
+				fn = Module.NewString(openFileDialog1.FileName);
+				full = FullPath(fn);
+				Module.AddPak(pak1, full);
+				Module.free(full);
+				Module.free(fn);
+				BuildTree();
+			}
+		}
+
+		private void menuSaveAsX_Click(object sender, System.EventArgs e)
+		{
+			sbyte* fn;
+			if(rsmview == null || rsmview->model == 0)
+				return;
+			saveFileDialog1.Filter = "DirectX X形式 (*.x)|*.x";
+			if(saveFileDialog1.ShowDialog() == DialogResult.OK){
+				fn = Module.NewString(saveFileDialog1.FileName);
+				Module.SaveAsX(rsmview->model, fn);
+				Module.free(fn);
+			}
+		}
+
+		private void menuChangeLineCol_Click(object sender, System.EventArgs e)
+		{
+			if(rsmview != null && rsmview->pak != null){
+				if(colorDialog1.ShowDialog() == DialogResult.OK){
+					rsmview->lncol[0] = (float)colorDialog1.Color.R * 1/255;
+					rsmview->lncol[1] = (float)colorDialog1.Color.G * 1/255;
+					rsmview->lncol[2] = (float)colorDialog1.Color.B * 1/255;
+					Draw();
 				}
 			}
 		}
