@@ -242,7 +242,7 @@ internal unsafe partial class Module
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void glViewport(int p0, int p1, int p2, int p3);
 
-    [DllImport("libGL.so.1")]
+    [DllImport("libGLU.so.1")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void gluLookAt(double p0, double p1, double p2, double p3, double p4, double p5, double p6, double p7, double p8);
 
