@@ -807,13 +807,9 @@ namespace rsmview
 			MakeTreePath(lno, path);
 			Module.wglMakeCurrent(hdc, hglrc);
 			Module.LoadModel(rsmview, path);
-			rsmview->cx = pictureBox1.Width;
-			rsmview->cy = pictureBox1.Height;
-			Module.InitView(rsmview);
 			Module.ResetCamera(rsmview, true);
-			Module.RenderScene(rsmview);
-			Module.SwapBuffers(hdc);
 			Module.wglMakeCurrent(hdc, null);
+			OGLResize();
 		}
 
 		/// <summary> The locale from LANG and the catalog "rsmview" from TEXTDOMAINDIR or share/locale beside the program. </summary>
