@@ -2,8 +2,11 @@
  * wglCreateContext, wglMakeCurrent, wglDeleteContext, SwapBuffers) on GLX with Mesa.
  * GetDC makes a child X window of the control's window with a double-buffered RGBA visual
  * with depth; the "device context" is that child. It selects no events, so the mouse still
- * reaches the control. wglMakeCurrent sizes the child to its parent. */
+ * reaches the control. wglMakeCurrent sizes the child to its parent. The child's exposures
+ * are sent on to the control's window, so that uncovering the view repaints it (Paint, Draw)
+ * as it does when GL draws into the control itself. */
 #include <stdlib.h>
+#include <pthread.h>
 #include <X11/Xlib.h>
 #include <GL/glx.h>
 
@@ -20,8 +23,28 @@ static Display *display(void)
     return dpy;
 }
 
+static void *forward_exposes(void *arg)
+{
+    DC *dc = arg;
+    Display *d = XOpenDisplay(NULL);
+    XEvent ev;
+    if (!d)
+        return NULL;
+    XSelectInput(d, dc->win, ExposureMask);
+    for (;;) {
+        XNextEvent(d, &ev);
+        if (ev.type == Expose) {
+            ev.xexpose.window = dc->parent;
+            XSendEvent(d, dc->parent, False, ExposureMask, &ev);
+            XFlush(d);
+        }
+    }
+    return NULL;
+}
+
 void *GetDC(void *hwnd)
 {
+    pthread_t thread;
     static int attrs[] = { GLX_RGBA, GLX_DOUBLEBUFFER, GLX_RED_SIZE, 1, GLX_GREEN_SIZE, 1,
                            GLX_BLUE_SIZE, 1, GLX_DEPTH_SIZE, 16, None };
     Display *d = display();
@@ -44,6 +67,8 @@ void *GetDC(void *hwnd)
                             0, vi->depth, InputOutput, vi->visual, CWColormap | CWBorderPixel | CWEventMask, &wa);
     XMapWindow(d, dc->win);
     XSync(d, False);
+    if (pthread_create(&thread, NULL, forward_exposes, dc) == 0)
+        pthread_detach(thread);
     return dc;
 }
 
