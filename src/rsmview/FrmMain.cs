@@ -10,9 +10,9 @@ namespace rsmview
 	/// </summary>
 	unsafe public partial class FrmMain : Form
 	{
-		private const int MK_LBUTTON = 0x0001;
-		private const int MK_RBUTTON = 0x0002;
-		private const int MK_MBUTTON = 0x0010;
+		internal const int MK_LBUTTON = 0x0001;
+		internal const int MK_RBUTTON = 0x0002;
+		internal const int MK_MBUTTON = 0x0010;
 
 		private const int BTN_MOUSEUP = 0;
 		private const int BTN_SCALE = 1;
@@ -614,16 +614,10 @@ namespace rsmview
 			format = Module.ChoosePixelFormat(hdc, &pfd);
 			Module.SetPixelFormat(hdc, format, &pfd);
 			hglrc = Module.wglCreateContext(hdc);
-			Module.wglMakeCurrent(hdc, hglrc);
-			if(rsmview != null){
-				rsmview->cx = pictureBox1.Width;
-				rsmview->cy = pictureBox1.Height;
-				Module.InitView(rsmview);
-				Module.ResetCamera(rsmview, false);
-				Module.RenderScene(rsmview);
-			}
-			Module.SwapBuffers(hdc);
-			Module.wglMakeCurrent(hdc, null);
+			if(rsmview != null)
+				OGLResize();
+			else
+				Draw();
 		}
 
 		private static sbyte* FullPath(sbyte* path)

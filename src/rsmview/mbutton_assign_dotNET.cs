@@ -10,10 +10,6 @@ namespace rsmview
 	/// </summary>
 	unsafe public class mbutton_assign_dotNET : Form
 	{
-		private const int MK_LBUTTON = 0x0001;
-		private const int MK_RBUTTON = 0x0002;
-		private const int MK_MBUTTON = 0x0010;
-
 		private System.Windows.Forms.GroupBox groupLeft;
 		private System.Windows.Forms.GroupBox groupMiddle;
 		private System.Windows.Forms.GroupBox groupRight;
@@ -22,7 +18,7 @@ namespace rsmview
 
 		// [ボタン, 操作]: 左・中・右 と 回転・移動・2D回転
 		private System.Windows.Forms.RadioButton[,] radio = new System.Windows.Forms.RadioButton[3, 3];
-		private int[] mk = { MK_LBUTTON, MK_MBUTTON, MK_RBUTTON };
+		private int[] mk = { FrmMain.MK_LBUTTON, FrmMain.MK_MBUTTON, FrmMain.MK_RBUTTON };
 		private int[] action = new int[3];
 		private bool updating = false;
 
