@@ -362,15 +362,19 @@ internal unsafe partial class Module
     }
 
     /// <summary>
-    /// The bytes of the file fn, from the archive added last that holds it, in a buffer of malloc;
-    /// null where no archive holds it or it cannot be read.
+    /// The bytes of the file fn (its path with either separator), from the archive added last that
+    /// holds it, in a buffer of malloc; null where no archive holds it or it cannot be read.
     /// </summary>
     public static byte* ReadFileData(CPAK* a, sbyte* fn, int* len)
     {
         if (a == null)
             return null;
         byte* data = Module.ReadFileData(a->next, fn, len);
-        int i = data == null ? Module.FindFile(a, fn) : -1;
+        sbyte* name = stackalloc sbyte[(int)Module.strlen(fn) + 1];
+        for (int k = 0; (name[k] = fn[k]) != 0; ++k)
+            if (name[k] == '\\' || name[k] == '/')
+                name[k] = Module.GetSeparator(a);     // each archive is searched with its own separator
+        int i = data == null ? Module.FindFile(a, name) : -1;
         if (i < 0 || (a->filelist[i].type & 1) == 0)
             return data;
         FILELIST* e = a->filelist + i;

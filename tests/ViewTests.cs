@@ -55,6 +55,7 @@ public unsafe class ViewTests
     {
         FrmMain form = Start();
         Assert.Equal("RSMviewer", form.Text);
+        Assert.False(((MenuItem)Field(form, "menuAddPak")).Enabled);
         Assert.True(Module.argv == Module.__argv);
         form.Close();
         Assert.True(form.IsDisposed);
@@ -63,15 +64,22 @@ public unsafe class ViewTests
     [Fact]
     public void TreeListsTheModelsAndALeafLoadsPlaced()
     {
-        FrmMain form = Start(ModelArchive());
+        // a .pak added on the command line: its models find their textures in it and in the GRF
+        string pak = TestArchives.OldArchive("tex.pak", false, ("data/model/p.rsm", TestArchives.Model("w.bmp")),
+            ("data/model/q.rsm", TestArchives.Model("t.bmp")), ("data/texture/w.bmp", TestArchives.Bmp()));
+        FrmMain form = Start(ModelArchive(), pak);
+        Assert.True(((MenuItem)Field(form, "menuAddPak")).Enabled);
         form.BuildTree();
         TreeNode data = ((TreeView)Field(form, "treeView1")).Nodes.Cast<TreeNode>().Single();
         Assert.Equal("data", data.Text);
         TreeNode model = data.Nodes.Cast<TreeNode>().Single();
-        Assert.Equal(new[] { "dir", "o" }, model.Nodes.Cast<TreeNode>().Select(n => n.Text));
+        Assert.Equal(new[] { "dir", "o", "p", "q" }, model.Nodes.Cast<TreeNode>().Select(n => n.Text));
+        Assert.NotEqual(0u, SelectModel(form, "data", "model", "p")->texname[0]);
+        Assert.NotEqual(0u, SelectModel(form, "data", "model", "q")->texname[0]);
         Assert.Equal(new[] { "m", "n" }, model.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
 
         RSMMODEL* m = SelectModel(form, "data", "model", "dir", "m");
+        Assert.NotEqual(0u, m->texname[0]);
         var expected = new float[] { 2, 2, 2, 0, 2, 2, 2, 0, 2, 20, 2, 0, 18, 2, 0, 20, 4, 0 };
         Assert.Equal(6, m->nvertex);
         Assert.Equal(2, m->nface);

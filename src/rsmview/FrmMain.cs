@@ -657,6 +657,7 @@ namespace rsmview
 			}
 			Module.argc = 1;
 			menuSaveAsX.Enabled = true;
+			menuAddPak.Enabled = true;
 		}
 
 		private void ClosePak()
@@ -843,7 +844,6 @@ namespace rsmview
 				Module.free(fn);
 				BuildTree();
 				OGLResize();
-				menuAddPak.Enabled = true;
 			}
 		}
 
