@@ -697,7 +697,7 @@ namespace rsmview
 		/// Adds a node below parent: label is shown through the message catalog, name is kept
 		/// for the archive path. Returns its index in ltree.
 		/// </summary>
-		private int AddTreeNode(int parent, sbyte* name, sbyte* label, sbyte sep)
+		private int AddTreeNode(int parent, sbyte* name, sbyte* label)
 		{
 			LOCALTREE* lt;
 			int i;
@@ -710,7 +710,6 @@ namespace rsmview
 			lt->pno = -1;
 			lt->next = -1;
 			lt->parent = parent;
-			lt->sep = sep;
 			if(parent >= 0){
 				if(ltree[parent].pno == -1)
 					ltree[parent].pno = numltree;
@@ -740,7 +739,7 @@ namespace rsmview
 			FreeTree();
 			treeView1.Nodes.Clear();
 			Module.strncpy(name, Module.NewString("data"), 5);
-			AddTreeNode(-1, name, name, (sbyte)'\\');
+			AddTreeNode(-1, name, name);
 			for(p = pak1;p != null;p = p->next){
 				sep = Module.GetSeparator(p);
 				for(i = 0;i < p->filecount;i++){
@@ -761,7 +760,7 @@ namespace rsmview
 							Module.strncpy(label, s, 112);
 							if(e == null)
 								*Module.strrchr(label, '.') = 0;		// 拡張子なし
-							lc = AddTreeNode(lno, s, label, sep);
+							lc = AddTreeNode(lno, s, label);
 							ch = ltree[lc].roottm;
 						}
 						lno = lc;
@@ -773,16 +772,17 @@ namespace rsmview
 			pakread = true;
 		}
 
-		/// <summary> The archive path of node lno: its ancestors' names joined by the separator. </summary>
+		/// <summary>
+		/// The archive path of node lno: its ancestors' names joined by \, which ReadFileData turns
+		/// into the separator of each archive it searches.
+		/// </summary>
 		internal void MakeTreePath(int lno, sbyte* path)
 		{
-			sbyte* sep = stackalloc sbyte[2];
+			sbyte* sep = stackalloc sbyte[] { (sbyte)'\\', 0 };
 			if(ltree[lno].parent < 0)
 				*path = 0;
 			else{
 				MakeTreePath(ltree[lno].parent, path);
-				sep[0] = ltree[lno].sep;
-				sep[1] = 0;
 				Module.strcat(path, sep);
 			}
 			Module.strcat(path, ltree[lno].tmname);
