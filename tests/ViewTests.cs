@@ -69,7 +69,7 @@ public unsafe class ViewTests
             ("data/model/q.rsm", TestArchives.Model("t.bmp")), ("data/texture/w.bmp", TestArchives.Bmp()));
         FrmMain form = Start(ModelArchive(), pak);
         Assert.True(((MenuItem)Field(form, "menuAddPak")).Enabled);
-        form.BuildTree();
+        // built by the form's first paint once it is shown, also under a window manager
         TreeNode data = ((TreeView)Field(form, "treeView1")).Nodes.Cast<TreeNode>().Single();
         Assert.Equal("data", data.Text);
         TreeNode model = data.Nodes.Cast<TreeNode>().Single();

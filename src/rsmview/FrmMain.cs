@@ -389,6 +389,7 @@ namespace rsmview
 			this.Text = "RSMviewer";
 			this.Closed += new System.EventHandler(this.FrmMain_Closed);
 			this.Paint += new System.Windows.Forms.PaintEventHandler(this.FrmMain_Paint);
+			this.Shown += new System.EventHandler(this.FrmMain_Shown);
 			this.ResumeLayout(false);
 		}
 		#endregion
@@ -416,6 +417,15 @@ namespace rsmview
 				firstpaint = false;
 			}
 			treeView1.Focus();
+		}
+
+		/// <summary>
+		/// Under a window manager Mono raises no Paint for the form when it is mapped, because its
+		/// children cover it; the first paint is asked for here.
+		/// </summary>
+		private void FrmMain_Shown(object sender, System.EventArgs e)
+		{
+			Invalidate();
 		}
 
 		private void FrmMain_Closed(object sender, System.EventArgs e)
