@@ -921,7 +921,7 @@ internal unsafe partial class Module
                         distance = (length & 15u) * 256u + distance;
                         length = (byte)((length >> 4) + 2);
                         if (ddat + length > destend)
-                            length = unchecked((byte)(destend - ddat + 255));
+                            length = unchecked((byte)(destend - ddat));
                         if (distance > (uint)(ddat - destbegin))
                             return;
                         byte* source = ddat - distance;

@@ -442,6 +442,7 @@ namespace rsmview
 		{
 			mbutton_assign_dotNET	sf = new mbutton_assign_dotNET();
 			sf.ShowDialog();
+			sf.Dispose();
 		}
 
 		/// <summary>
