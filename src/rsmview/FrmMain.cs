@@ -15,10 +15,10 @@ namespace rsmview
 		internal const int MK_MBUTTON = 0x0010;
 
 		private const int BTN_MOUSEUP = 0;
-		private const int BTN_SCALE = 1;
+		private const int BTN_ROTATE = 1;
 		private const int BTN_ZOOM = 2;
 		private const int BTN_PAN = 3;
-		private const int BTN_COPYDRAW = 4;
+		private const int BTN_ROLL = 4;
 
 		private System.Windows.Forms.MenuItem menuExit;
 		private System.Windows.Forms.MenuItem menuOpen;
@@ -85,7 +85,7 @@ namespace rsmview
 			hdc = null;
 
 			// By default the left button rotates, the middle button pans and the right button
-			// copies.
+			// rolls.
 			Module.mouseAssign = (MOUSE_ASSIGN*)Module.@new((uint)sizeof(MOUSE_ASSIGN));
 			Module.mouseAssign->control = MK_LBUTTON;
 			Module.mouseAssign->shift = MK_MBUTTON;
@@ -455,7 +455,7 @@ namespace rsmview
 				rsmview->newx = e.X;
 				rsmview->newy = e.Y;
 				switch(rsmview->button){
-					case BTN_SCALE:
+					case BTN_ROTATE:
 						Module.RotateView(rsmview);
 						Draw();
 						break;
@@ -467,7 +467,7 @@ namespace rsmview
 						Module.ZoomView(rsmview);
 						Draw();
 						break;
-					case BTN_COPYDRAW:
+					case BTN_ROLL:
 						Module.RollView(rsmview);
 						Draw();
 						break;
@@ -510,19 +510,19 @@ namespace rsmview
 				}
 
 				// Shift is checked only at press time, so pressing or releasing Shift mid-drag
-				// does not switch between zoom and scale.
+				// does not switch between zoom and rotate.
 				if(Module.mouseAssign->control == b){		// 制御ボタン
 					if(shiftState)
 						rsmview->button = BTN_ZOOM;	
 					else
-						rsmview->button = BTN_SCALE;		
+						rsmview->button = BTN_ROTATE;		
 					Module.PickRotateCenter(rsmview);
 				}
 				else if(Module.mouseAssign->shift == b){		// シフトボタン
 					rsmview->button = BTN_PAN;		
 				}
 				else if(Module.mouseAssign->normal == b){	// 通常ボタン
-					rsmview->button = BTN_COPYDRAW;		
+					rsmview->button = BTN_ROLL;		
 				}
 			}
 
