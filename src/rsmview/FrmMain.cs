@@ -120,9 +120,7 @@ namespace rsmview
 		private int AddTreeItem(int parent, sbyte *name)
 		{
 			TreeNode pnode, node;
-			IntPtr size = new IntPtr();
-            size = new IntPtr(parent);
-			pnode = TreeNode.FromHandle(treeView1, size);
+			pnode = TreeNode.FromHandle(treeView1, new IntPtr(parent));
 			node = new TreeNode(new string(name));
 			pnode.Nodes.Add(node);
 			return pnode.LastNode.Handle.ToInt32();
@@ -570,9 +568,7 @@ namespace rsmview
 
 		private void treeView1_AfterSelect(object sender, System.Windows.Forms.TreeViewEventArgs e)
 		{
-			IntPtr size = new IntPtr();
-			size = treeView1.SelectedNode.Handle;
-			TreeViewSelect(size.ToInt32());
+			TreeViewSelect(treeView1.SelectedNode.Handle.ToInt32());
 		}
 
 		private void menuDispChange_Click(object sender, System.EventArgs e)
