@@ -722,17 +722,17 @@ internal unsafe partial class Module
 
     public static void ReadFileTable(CPAK* a, _iobuf* fp, [MarshalAs(UnmanagedType.U1)] bool pak)
     {
-        uint _Flags;
+        uint version;
         if (pak)
             Module.ReadFileTableV0(a, fp, false);
         else
         {
-            _Flags = (Module.ReadVersion(a, fp) & 65280);
-            if (_Flags == 0)
+            version = Module.ReadVersion(a, fp) & 65280;
+            if (version == 0)
                 Module.ReadFileTableV0(a, fp, true);
-            else if (_Flags == 256)
+            else if (version == 256)
                 Module.ReadFileTableV1(a, fp);
-            else if (_Flags == 512)
+            else if (version == 512)
                 Module.ReadFileTableV2(a, fp);
         }
     }
@@ -877,11 +877,11 @@ internal unsafe partial class Module
         return true;
     }
 
-    public static void DuplicateFileEntry(CPAK* c, FILELIST* a, FILELIST* b)
+    public static void DuplicateFileEntry(CPAK* a, FILELIST* to, FILELIST* from)
     {
         sbyte _Val;
-        sbyte* source = (sbyte*)b;
-        sbyte* dest = (sbyte*)a;
+        sbyte* source = (sbyte*)from;
+        sbyte* dest = (sbyte*)to;
         do
         {
             _Val = *source;
@@ -889,12 +889,12 @@ internal unsafe partial class Module
             ++source;
             ++dest;
         } while (_Val != 0);
-        *(int*)((byte*)a + EntryCompressedSizeOffset) = *(int*)((byte*)b + EntryCompressedSizeOffset);
-        *(int*)((byte*)a + EntryAlignedSizeOffset) = *(int*)((byte*)b + EntryAlignedSizeOffset);
-        *(int*)((byte*)a + EntryRealSizeOffset) = *(int*)((byte*)b + EntryRealSizeOffset);
-        *((byte*)a + EntryTypeOffset) = *((byte*)b + EntryTypeOffset);
-        *(int*)((byte*)a + EntryPositionOffset) = *(int*)((byte*)b + EntryPositionOffset);
-        *((byte*)a + EntryCycleOffset) = *((byte*)b + EntryCycleOffset);
+        *(int*)((byte*)to + EntryCompressedSizeOffset) = *(int*)((byte*)from + EntryCompressedSizeOffset);
+        *(int*)((byte*)to + EntryAlignedSizeOffset) = *(int*)((byte*)from + EntryAlignedSizeOffset);
+        *(int*)((byte*)to + EntryRealSizeOffset) = *(int*)((byte*)from + EntryRealSizeOffset);
+        *((byte*)to + EntryTypeOffset) = *((byte*)from + EntryTypeOffset);
+        *(int*)((byte*)to + EntryPositionOffset) = *(int*)((byte*)from + EntryPositionOffset);
+        *((byte*)to + EntryCycleOffset) = *((byte*)from + EntryCycleOffset);
     }
 
     public static void DecompressLz(CPAK* a, byte* ddat, int declen, byte* cdat, int clen)
@@ -954,8 +954,8 @@ internal unsafe partial class Module
 
     public static int FListCompareFuncSP(void* a, void* b)
     {
-        uint ap = *((uint*)((byte*)a + 125));
-        uint bp = *((uint*)((byte*)b + 125));
+        uint ap = *((uint*)((byte*)a + EntryPositionOffset));
+        uint bp = *((uint*)((byte*)b + EntryPositionOffset));
         if (ap < bp)
             return -1;
         if (ap > bp)
