@@ -365,7 +365,7 @@ internal unsafe partial class Module
 
     public static sbyte* CharCopy(sbyte* _First1, sbyte* _First2, uint _Count)
     {
-        return ((sbyte*)Module.memmove(_First1, _First2, unchecked((uint)_Count)));
+        return (sbyte*)Module.memmove(_First1, _First2, _Count);
     }
 
     [SpecialName]
@@ -520,22 +520,22 @@ internal unsafe partial class Module
 
     public static float fabsf(float _X)
     {
-        return ((float)Math.Abs((double)_X));
+        return Math.Abs(_X);
     }
 
     public static float sqrtf(float _X)
     {
-        return ((float)Math.Sqrt((double)_X));
+        return (float)Math.Sqrt(_X);
     }
 
     public static float fabs(float _X)
     {
-        return ((float)Math.Abs((double)_X));
+        return Math.Abs(_X);
     }
 
     public static float sqrt(float _X)
     {
-        return ((float)Math.Sqrt((double)_X));
+        return (float)Math.Sqrt(_X);
     }
 
     [SpecialName]
@@ -668,8 +668,8 @@ internal unsafe partial class Module
         if (distchange)
         {
             float* distance = (float*)((byte*)a + ViewDistanceOffset);
-            float sizeX = (float)Math.Abs((double)(box[0] - box[3]));
-            float sizeY = (float)Math.Abs((double)(box[4] - box[7]));
+            float sizeX = Math.Abs(box[0] - box[3]);
+            float sizeY = Math.Abs(box[4] - box[7]);
             if (sizeX > sizeY)
                 *distance = (float)(sizeX * 0.5);
             else
@@ -775,7 +775,7 @@ internal unsafe partial class Module
             do
             {
                 _Tmp = *((byte*)str + _I);
-                if (_Tmp == (byte)0)
+                if (_Tmp == 0)
                     break;
                 else
                 {
@@ -796,7 +796,7 @@ internal unsafe partial class Module
             do
             {
                 byte _Tmp = *src;
-                *(byte*)src = (byte)((_Tmp << 4) | (_Tmp >> 4));
+                *src = (byte)((_Tmp << 4) | (_Tmp >> 4));
                 ++src;
             } while (--_Count > 0);
         }
@@ -1802,22 +1802,22 @@ internal unsafe partial class Module
 
     public static float cosf(float _X)
     {
-        return ((float)Math.Cos((double)_X));
+        return (float)Math.Cos(_X);
     }
 
     public static float sinf(float _X)
     {
-        return ((float)Math.Sin((double)_X));
+        return (float)Math.Sin(_X);
     }
 
     public static float cos(float _X)
     {
-        return ((float)Math.Cos((double)_X));
+        return (float)Math.Cos(_X);
     }
 
     public static float sin(float _X)
     {
-        return ((float)Math.Sin((double)_X));
+        return (float)Math.Sin(_X);
     }
 
     [SpecialName]
@@ -1862,7 +1862,7 @@ internal unsafe partial class Module
         float z = *((float*)a + 2);
         float y = *((float*)a + 1);
         float x = *((float*)a);
-        return ((float)Math.Sqrt((double)(x * x + y * y + z * z)));
+        return (float)Math.Sqrt(x * x + y * y + z * z);
     }
 
     public static void VecNormalize(Vec* a)
@@ -1870,7 +1870,7 @@ internal unsafe partial class Module
         float z = *((float*)a + 2);
         float y = *((float*)a + 1);
         float x = *((float*)a);
-        float length = (float)Math.Sqrt((double)(x * x + y * y + z * z));
+        float length = (float)Math.Sqrt(x * x + y * y + z * z);
         float scale = 1f / length;
         *((float*)a) = scale * *((float*)a);
         *((float*)a + 1) = scale * *((float*)a + 1);
@@ -1879,9 +1879,9 @@ internal unsafe partial class Module
 
     public static float VecDistanceSquared(Vec* b, Vec* a)
     {
-        float _Y2 = *((float*)a + 2) - *((float*)b + 2);
-        float _Y1 = *((float*)a + 1) - *((float*)b + 1);
-        float _Y0 = *((float*)a) - *((float*)b);
-        return _Y0 * _Y0 + _Y1 * _Y1 + _Y2 * _Y2;
+        float dz = *((float*)a + 2) - *((float*)b + 2);
+        float dy = *((float*)a + 1) - *((float*)b + 1);
+        float dx = *((float*)a) - *((float*)b);
+        return dx * dx + dy * dy + dz * dz;
     }
 }
