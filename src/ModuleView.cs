@@ -7,8 +7,6 @@ using System.Text;
 /// <summary> The model view: RSM models, their textures, drawing and the camera operations. </summary>
 internal unsafe partial class Module
 {
-    private const int BtnRotate = 1;
-    private const int BtnRoll = 4;
     private const uint GL_TRIANGLES = 4;
     private const uint GL_LINES = 1;
     private const uint GL_DEPTH_TEST = 0x0B71;
@@ -397,7 +395,7 @@ internal unsafe partial class Module
     /// <summary> While rotating or rolling, a small red cross at the centre of the operation. </summary>
     public static void DrawOverlay(CRsmview* a)
     {
-        Vec* c = a->button == BtnRotate ? &a->cam.center : a->button == BtnRoll ? &a->cam.pick : null;
+        Vec* c = a->button == rsmview.FrmMain.BTN_ROTATE ? &a->cam.center : a->button == rsmview.FrmMain.BTN_ROLL ? &a->cam.pick : null;
         if (c == null)
             return;
         float size = a->cam.distance * 0.05f;

@@ -15,10 +15,10 @@ namespace rsmview
 		internal const int MK_MBUTTON = 0x0010;
 
 		private const int BTN_MOUSEUP = 0;
-		private const int BTN_ROTATE = 1;
+		internal const int BTN_ROTATE = 1;
 		private const int BTN_ZOOM = 2;
 		private const int BTN_PAN = 3;
-		private const int BTN_ROLL = 4;
+		internal const int BTN_ROLL = 4;
 
 		private System.Windows.Forms.MenuItem menuExit;
 		private System.Windows.Forms.MenuItem menuOpen;
